@@ -70,6 +70,7 @@ namespace GoldRain.UI
         {
             if (!m_isOpen) return;
 
+            bool escapePressed = Input.GetKeyDown(KeyCode.Escape);
             if (!m_isRebinding)
             {
                 // While the window is open and no key is being rebound, all input is reset every
@@ -84,7 +85,7 @@ namespace GoldRain.UI
             ZCursor.LockState = CursorLockMode.None;
             ZCursor.Show();
 
-            if (Input.GetKeyDown(KeyCode.Escape))
+            if (escapePressed)
             {
                 // Escape during rebinding only cancels the rebind and leaves the window open. The
                 // return stops the same Escape press from being read as the new key.

@@ -25,9 +25,13 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "Update");
             foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "LateUpdate");
-            GUI.BeginPass();
-            foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "OnGUI");
-            GUI.EndPass();
+            // A click is handled in an event pass of its own, then the repaint pass draws its result.
+            for (int pass = GUI.HasPendingInput ? 2 : 1; pass > 0; pass--)
+            {
+                GUI.BeginPass();
+                foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "OnGUI");
+                GUI.EndPass();
+            }
             Input.EndFrame();
         }
 

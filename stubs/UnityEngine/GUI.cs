@@ -85,6 +85,8 @@ namespace UnityEngine
         /// </summary>
         public static IReadOnlyList<string> LastDrawn { get; private set; } = new List<string>();
 
+        internal static bool HasPendingInput => s_click != null || s_sliderIndex >= 0;
+
         public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style)
         {
             Record("Window", text);
