@@ -220,11 +220,7 @@ namespace GoldRain.Example
                 if (button == null) System.Console.WriteLine("(no menu button \"" + text + "\")");
                 button?.onClick.Invoke();
             }
-            else if (GUI.LastDrawn.Any(c => c.StartsWith("Button: ") && c.Contains(text)))
-            {
-                GUI.Click(text);
-            }
-            else
+            else if (!GUI.Click(text))
             {
                 System.Console.WriteLine("(no button \"" + text + "\" drawn)");
             }
@@ -314,6 +310,9 @@ namespace GoldRain.Example
                 if (line != null)
                 {
                     System.Console.WriteLine($"  line {(line.enabled ? "shown" : "hidden")} {line.GetPosition(0)} -> {line.GetPosition(line.positionCount - 1)}, splashes {(splash.isPlaying ? "playing" : "stopped")} at {splash.transform.position}");
+                    Transform[] bones = p.GetComponentsInChildren<Transform>();
+                    Vector3 Bone(string name) => bones.First(t => t.name == name).position;
+                    System.Console.WriteLine($"  pose: spine forward {bones.First(t => t.name == "Spine").forward}, hands {Bone("Hand_L")} {Bone("Hand_R")}, texture offset {line.material.mainTextureOffset.x.ToString("0.00", CultureInfo.InvariantCulture)}");
                     System.Console.WriteLine($"  sound {sound.clip?.name} volume {sound.volume.ToString("0.000", CultureInfo.InvariantCulture)} {(sound.isPlaying ? "playing" : "stopped")}");
                 }
                 System.Console.WriteLine($"  Wet {(p.GetSEMan().HaveStatusEffect("Wet".GetStableHashCode()) ? "yes" : "no")}, drip {(drip != null ? ((float)Field(drip, "_remainingDuration")).ToString("0.0", CultureInfo.InvariantCulture) + " s left" : "none")}");

@@ -72,6 +72,8 @@ namespace UnityEngine
         public delegate void WindowFunction(int id);
 
         private static List<string> s_pass = new List<string>();
+        private static List<string> s_buttons = new List<string>();
+        private static List<string> s_lastButtons = new List<string>();
         private static string s_click;
         private static int s_sliderIndex = -1;
         private static float s_sliderValue;
@@ -99,11 +101,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Host side: the first button whose visible text holds this part answers true once.
+        /// Host side: the last pass's button with this visible text, else the first whose text
+        /// holds it, answers true once on the next pass. False when no such button was drawn.
         /// </summary>
-        public static void Click(string textPart)
+        public static bool Click(string textPart)
         {
-            s_click = textPart;
+            s_click = s_lastButtons.Find(t => t == textPart) ?? s_lastButtons.Find(t => t.Contains(textPart));
+            return s_click != null;
         }
 
         /// <summary>
@@ -127,9 +131,10 @@ namespace UnityEngine
 
         internal static bool ClickButton(string text, GUIStyle style)
         {
+            s_buttons.Add(VisibleText(text));
             Color c = style != null ? style.normal.textColor : Color.white;
             Record("Button", text + string.Format("  {{#{0:X2}{1:X2}{2:X2}}}", (int)(c.r * 255), (int)(c.g * 255), (int)(c.b * 255)));
-            if (s_click == null || !VisibleText(text).Contains(s_click)) return false;
+            if (s_click != VisibleText(text)) return false;
             s_click = null;
             return true;
         }
@@ -145,12 +150,14 @@ namespace UnityEngine
         internal static void BeginPass()
         {
             s_pass = new List<string>();
+            s_buttons = new List<string>();
             s_slidersDrawn = 0;
         }
 
         internal static void EndPass()
         {
             LastDrawn = s_pass;
+            s_lastButtons = s_buttons;
             s_click = null;
             s_sliderIndex = -1;
         }
