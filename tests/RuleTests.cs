@@ -126,9 +126,11 @@ namespace GoldRain.Tests
         [Fact]
         public void Sliders_IgnoreSmallMoves()
         {
-            Run("show menu", "click Золотой", "slider 1 3.04", "slider 2 0.359");
-            Assert.Equal((3f, 0.35f), (ModConfig.StreamForce.Value, ModConfig.AudioVolume.Value));
-            Run("slider 1 3.06");
+            ModConfig.StreamForce.Value = 3.02f;
+            ModConfig.AudioVolume.Value = 0.352f;
+            Run("show menu", "click Золотой", "slider 1 3.06", "slider 2 0.358");
+            Assert.Equal((3.02f, 0.352f), (ModConfig.StreamForce.Value, ModConfig.AudioVolume.Value));
+            Run("slider 1 3.08");
             Assert.Equal(3.1f, ModConfig.StreamForce.Value);
         }
 
