@@ -137,7 +137,7 @@ namespace GoldRain.Example
             return bone.transform;
         }
 
-        public static Quaternion Aim(float yaw, float pitch)
+        private static Quaternion Aim(float yaw, float pitch)
         {
             return Quaternion.Euler(-pitch, yaw, 0f);
         }

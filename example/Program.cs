@@ -15,7 +15,14 @@ namespace GoldRain.Example
             while ((line = System.Console.ReadLine()) != null)
             {
                 System.Console.WriteLine("> " + line);
-                if (!host.Execute(line)) System.Console.WriteLine("(unknown command; see README.md)");
+                try
+                {
+                    if (!host.Execute(line)) System.Console.WriteLine("(unknown command; see README.md)");
+                }
+                catch (System.Exception ex) when (ex is System.ArgumentException || ex is System.FormatException || ex is System.IndexOutOfRangeException)
+                {
+                    System.Console.WriteLine("(" + ex.Message + ")");
+                }
             }
         }
     }
