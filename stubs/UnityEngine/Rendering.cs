@@ -223,13 +223,13 @@ namespace UnityEngine
 
     public class Gradient
     {
-        public GradientColorKey[] colorKeys { get; private set; } = new GradientColorKey[0];
-        public GradientAlphaKey[] alphaKeys { get; private set; } = new GradientAlphaKey[0];
+        private GradientColorKey[] m_colorKeys = new GradientColorKey[0];
+        private GradientAlphaKey[] m_alphaKeys = new GradientAlphaKey[0];
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
+            m_colorKeys = colorKeys;
+            m_alphaKeys = alphaKeys;
         }
     }
 
@@ -293,11 +293,6 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color color)
         {
             m_pixels[y * width + x] = color;
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            return m_pixels[y * width + x];
         }
 
         public void SetPixels32(Color32[] colors)
