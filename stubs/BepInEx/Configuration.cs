@@ -52,16 +52,23 @@ namespace BepInEx.Configuration
         public string ConfigFilePath { get; }
 
         /// <summary>
-        /// The value stored in the file for this key, else the default.
+        /// The value stored in the file for this key, else the default (with a warning when the text cannot be read).
         /// </summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var entry = new ConfigEntry<T> { Section = section, Key = key, Description = description, Value = defaultValue };
             if (m_stored.TryGetValue(section + "." + key, out string text))
             {
-                entry.Value = typeof(T).IsEnum
-                    ? (T)Enum.Parse(typeof(T), text, true)
-                    : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+                try
+                {
+                    entry.Value = typeof(T).IsEnum
+                        ? (T)Enum.Parse(typeof(T), text, true)
+                        : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+                }
+                catch (Exception e) when (e is ArgumentException || e is FormatException || e is InvalidCastException || e is OverflowException)
+                {
+                    System.Console.WriteLine($"[Warning:BepInEx] [{section}] {key} = {text} cannot be read, the default value {entry.ValueText} is kept");
+                }
             }
             m_entries.Add(entry);
             return entry;
