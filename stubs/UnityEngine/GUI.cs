@@ -144,7 +144,7 @@ namespace UnityEngine
             Record("Slider", value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " (" + leftValue + "-" + rightValue + ")");
             if (s_slidersDrawn++ != s_sliderIndex) return value;
             s_sliderIndex = -1;
-            return System.Math.Min(System.Math.Max(s_sliderValue, leftValue), rightValue);
+            return Mathf.Clamp(s_sliderValue, leftValue, rightValue);
         }
 
         internal static void BeginPass()
