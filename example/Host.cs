@@ -211,8 +211,15 @@ namespace GoldRain.Example
             return true;
         }
 
+        /// <summary>
+        /// As with a real mouse, the left button goes down for one frame's Update and comes up in
+        /// the next frame, where the button under it is clicked.
+        /// </summary>
         private void Click(string text)
         {
+            Input.Press(KeyCode.Mouse0);
+            Engine.RunFrame();
+            Input.Release(KeyCode.Mouse0);
             if (Menu.IsVisible() && GUI.LastDrawn.Count == 0)
             {
                 Button button = GameMenu.GetComponentsInChildren<Button>()
@@ -267,8 +274,10 @@ namespace GoldRain.Example
             switch (what)
             {
                 case "stream":
-                    view.GetZDO().Set(PeeNetwork.ZDO_PEE_KEY, on);
+                    // The RPC comes at once; the stored value follows with the next sync.
                     view.HandleRPC(2L, PeeNetwork.RPC_PEE_NAME, on);
+                    Engine.RunFrame();
+                    view.GetZDO().Set(PeeNetwork.ZDO_PEE_KEY, on);
                     break;
                 case "stored":
                     view.GetZDO().Set(PeeNetwork.ZDO_PEE_KEY, on);

@@ -100,6 +100,11 @@ namespace UnityEngine
         public ShapeModule shape => new ShapeModule(this);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
 
+        private void Awake()
+        {
+            isPlaying = m_playOnAwake;
+        }
+
         public void Play()
         {
             isPlaying = true;
@@ -143,7 +148,16 @@ namespace UnityEngine
                 m_system = system;
             }
 
-            public float duration { get => m_system.m_duration; set => m_system.m_duration = value; }
+            public float duration
+            {
+                get => m_system.m_duration;
+                set
+                {
+                    // As in the engine: a playing system keeps its duration and logs an error.
+                    if (m_system.isPlaying) System.Console.WriteLine("[Error] ParticleSystem: the duration cannot be set while the system plays");
+                    else m_system.m_duration = value;
+                }
+            }
             public bool loop { get => m_system.m_loop; set => m_system.m_loop = value; }
             public MinMaxCurve startLifetime { get => m_system.m_startLifetime; set => m_system.m_startLifetime = value; }
             public MinMaxCurve startSpeed { get => m_system.m_startSpeed; set => m_system.m_startSpeed = value; }
