@@ -263,6 +263,9 @@ namespace GoldRain.Tests
             Assert.Equal(KeyCode.Semicolon, ModConfig.PeeHotkey.Value);
             Assert.Contains("PeeHotkey = Semicolon", ConfigText);
             Assert.Contains("Клавиша назначена: <color=#FFE600><b>; (русская ж)</b></color>", Out.ToString());
+            Run("click Изменить", "run 0.02", "click Слушаю");
+            Assert.Equal(KeyCode.Semicolon, ModConfig.PeeHotkey.Value);
+            Assert.Contains("Button: ; (русская ж)  [Изменить]  {#EAE0D1}", GUI.LastDrawn);
 
             Run("click Hold", "slider 1 4.26", "slider 2 0.456", "click ВКЛ", "click Мод", "click Twitch", "click Хаб");
             Assert.Contains("Button: Удержание (Hold)  {#FFEA72}", GUI.LastDrawn);

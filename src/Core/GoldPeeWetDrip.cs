@@ -71,6 +71,9 @@ namespace GoldRain.Core
             _dripEmitterObject.transform.localPosition = new Vector3(0f, 1.1f, 0f);
 
             _dripParticleSystem = _dripEmitterObject.AddComponent<ParticleSystem>();
+            // A new system plays at once, and a playing one keeps its duration, so it is stopped
+            // until it is set up.
+            _dripParticleSystem.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
             _dripRenderer = _dripEmitterObject.GetComponent<ParticleSystemRenderer>();
 
             if (s_dripMaterial == null)

@@ -44,6 +44,10 @@ namespace GoldRain.Core
         private bool _initialized = false;
 
         public bool IsPeeing { get; private set; }
+        /// <summary>
+        /// On an observer, the stored state that PeeNetwork last followed.
+        /// </summary>
+        public bool LastStoredState { get; set; }
         
         // Smooth volume fading
         private float _targetVolume = 0f;
@@ -229,6 +233,9 @@ namespace GoldRain.Core
 
             // Secondary particle system to create splashes at arcing impact contact point
             _particleSystem = _streamEmitterObject.AddComponent<ParticleSystem>();
+            // A new system plays at once, and a playing one keeps its duration, so it is stopped
+            // until SetPeeing plays it.
+            _particleSystem.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
             // AddComponent<ParticleSystem> also adds this renderer. The stream and the splashes
             // share one material.
             _particleRenderer = _streamEmitterObject.GetComponent<ParticleSystemRenderer>();
@@ -928,6 +935,11 @@ namespace GoldRain.Core
             if (_streamEmitterObject != null)
             {
                 Destroy(_streamEmitterObject);
+            }
+            // The material belongs to this instance alone, so it goes with it.
+            if (_streamMaterial != null)
+            {
+                Destroy(_streamMaterial);
             }
         }
     }

@@ -13,8 +13,8 @@ namespace GoldRain.Network
         public const string RPC_PEE_NAME = "RPC_GoldRain_Pee";
         public const string RPC_PEE_HIT = "RPC_GoldRain_PeeHit";
         /// <summary>
-        /// Stored on the acting player's own ZDO. Observers compare it against their local
-        /// controller every frame.
+        /// Stored on the acting player's own ZDO. Observers check it every frame and follow its
+        /// changes.
         /// </summary>
         public const string ZDO_PEE_KEY = "GoldRain_IsPeeing";
 
@@ -157,9 +157,11 @@ namespace GoldRain.Network
                 if (pc != null)
                 {
                     // This runs every frame from the Update patch, so SetPeeing is called only
-                    // when the state changes.
-                    if (pc.IsPeeing != isPeeing)
+                    // when the stored state changes. The RPC comes before the stored state, which
+                    // must not undo it.
+                    if (pc.LastStoredState != isPeeing)
                     {
+                        pc.LastStoredState = isPeeing;
                         pc.SetPeeing(isPeeing);
                     }
                 }
@@ -168,6 +170,7 @@ namespace GoldRain.Network
                     // A controller is added only for a stored true state. A missing controller
                     // already means not peeing here.
                     pc = player.gameObject.AddComponent<PeeController>();
+                    pc.LastStoredState = true;
                     pc.SetPeeing(true);
                 }
             }

@@ -111,12 +111,13 @@ namespace GoldRain.UI
                 }
 
                 // Keys are scanned in enum order and the first one pressed this frame wins.
-                // KeyCode.None is never bound. The new key is saved straight away instead of
-                // waiting for Close.
+                // KeyCode.None is never bound, nor the left mouse button, whose clicks on this
+                // window (the rebind button again, to cancel) OnGUI handles after this Update. The
+                // new key is saved straight away instead of waiting for Close.
                 KeyCode[] allKeys = (KeyCode[])Enum.GetValues(typeof(KeyCode));
                 foreach (KeyCode kc in allKeys)
                 {
-                    if (Input.GetKeyDown(kc) && kc != KeyCode.None)
+                    if (Input.GetKeyDown(kc) && kc != KeyCode.None && kc != KeyCode.Mouse0)
                     {
                         if (kc != KeyCode.Escape)
                         {
