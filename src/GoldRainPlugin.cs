@@ -64,14 +64,14 @@ namespace GoldRain
             {
                 // While the mod is disabled, an active stream is stopped and broadcast once. The
                 // IsPeeing check keeps this from sending every frame.
-                var enabledPlayer = Player.m_localPlayer;
-                if (enabledPlayer != null)
+                var localPlayer = Player.m_localPlayer;
+                if (localPlayer != null)
                 {
-                    var pc = enabledPlayer.GetComponent<PeeController>();
+                    var pc = localPlayer.GetComponent<PeeController>();
                     if (pc != null && pc.IsPeeing)
                     {
                         pc.SetPeeing(false);
-                        PeeNetwork.SendPeeState(enabledPlayer, false);
+                        PeeNetwork.SendPeeState(localPlayer, false);
                     }
                 }
                 return;

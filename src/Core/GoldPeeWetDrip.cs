@@ -25,11 +25,11 @@ namespace GoldRain.Core
                 return;
             }
 
-            SEMan sEMan = player.GetSEMan();
-            if (sEMan != null)
+            SEMan seMan = player.GetSEMan();
+            if (seMan != null)
             {
                 // resetTime restarts the status timer on every hit.
-                sEMan.AddStatusEffect("Wet".GetStableHashCode(), resetTime: true);
+                seMan.AddStatusEffect("Wet".GetStableHashCode(), resetTime: true);
             }
 
             GoldPeeWetDrip drip = player.GetComponent<GoldPeeWetDrip>();

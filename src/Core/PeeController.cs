@@ -722,7 +722,7 @@ namespace GoldRain.Core
             // If none of the named layers exist, the mask falls back to layer 0.
             if (mask == 0) mask = LayerMask.GetMask("Default") | 1;
 
-            bool hitTerrain = false;
+            bool hasHit = false;
             Vector3 hitPoint = Vector3.zero;
             Vector3 hitNormal = Vector3.up;
             Collider hitCollider = null;
@@ -731,7 +731,7 @@ namespace GoldRain.Core
             {
                 // After a hit, the remaining points collapse onto the hit point, so the line ends
                 // there while positionCount stays fixed.
-                if (hitTerrain)
+                if (hasHit)
                 {
                     _lineRenderer.SetPosition(i, hitPoint);
                     continue;
@@ -755,14 +755,14 @@ namespace GoldRain.Core
                         // Exclude ourselves from self-collision
                         if (h.collider != null && h.collider.transform.root == transform.root) continue;
 
-                        hitTerrain = true;
+                        hasHit = true;
                         hitPoint = h.point;
                         hitNormal = h.normal;
                         hitCollider = h.collider;
                         break;
                     }
 
-                    if (hitTerrain)
+                    if (hasHit)
                     {
                         _lineRenderer.SetPosition(i, hitPoint);
                         currentPos = hitPoint;
@@ -787,7 +787,7 @@ namespace GoldRain.Core
             }
 
             // Splash impact coordinate update
-            if (hitTerrain && _particleSystem != null)
+            if (hasHit && _particleSystem != null)
             {
                 // The particle system shares the emitter object, so this moves the whole object,
                 // sound included, to the hit point. UpdateEmitterTransform moves it back next
@@ -797,7 +797,7 @@ namespace GoldRain.Core
             }
 
             // Bidirectional character-to-character hit syncing
-            if (hitTerrain && hitCollider != null)
+            if (hasHit && hitCollider != null)
             {
                 CheckPeeTargetHit(hitCollider);
             }

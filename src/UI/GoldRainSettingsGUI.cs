@@ -684,11 +684,11 @@ namespace GoldRain.UI
                         // Every fourth column is raised by 2, and the gradient adds up to 11 as y
                         // goes from 0 to 63. For example, at x = 8, y = 32 the colour is 30, 26,
                         // 22 with alpha 248.
-                        byte hashNoise = (byte)((x % 4 == 0) ? 2 : 0);
+                        byte columnStripe = (byte)((x % 4 == 0) ? 2 : 0);
                         byte gradient = (byte)Mathf.Clamp((y / 64f) * 12f, 0, 15);
-                        byte r = (byte)(22 + hashNoise + gradient);
-                        byte g = (byte)(18 + hashNoise + gradient);
-                        byte b = (byte)(14 + hashNoise + gradient);
+                        byte r = (byte)(22 + columnStripe + gradient);
+                        byte g = (byte)(18 + columnStripe + gradient);
+                        byte b = (byte)(14 + columnStripe + gradient);
                         pixels[y * 64 + x] = new Color32(r, g, b, 248);
                     }
                 }
