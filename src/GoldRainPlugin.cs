@@ -94,14 +94,14 @@ namespace GoldRain
             }
 
             // Считывание клавиши из конфига
-            KeyCode hotkey = ModConfig.PeeHotkey != null ? (KeyCode)ModConfig.PeeHotkey.Value : KeyCode.P;
+            KeyCode hotkey = ModConfig.PeeHotkey != null ? ModConfig.PeeHotkey.Value : KeyCode.P;
             // A hotkey of None turns input off. A missing config entry falls back to P.
             if (hotkey == KeyCode.None) return;
 
             // A missing PeeMode setting falls through to hold mode.
             if (ModConfig.PeeMode != null && ModConfig.PeeMode.Value == PeeMode.Toggle)
             {
-                if (UnityEngine.Input.GetKeyDown(hotkey))
+                if (Input.GetKeyDown(hotkey))
                 {
                     // Toggle mode flips the state on each press and always broadcasts the new
                     // value.
@@ -115,7 +115,7 @@ namespace GoldRain
                 // Hold mode starts on press and stops on release. The last branch also stops
                 // whenever the key is no longer held, which catches releases missed during blocked
                 // input or focus loss.
-                if (UnityEngine.Input.GetKeyDown(hotkey))
+                if (Input.GetKeyDown(hotkey))
                 {
                     if (!controller.IsPeeing)
                     {
@@ -123,7 +123,7 @@ namespace GoldRain
                         PeeNetwork.SendPeeState(player, true);
                     }
                 }
-                else if (UnityEngine.Input.GetKeyUp(hotkey))
+                else if (Input.GetKeyUp(hotkey))
                 {
                     if (controller.IsPeeing)
                     {
@@ -131,7 +131,7 @@ namespace GoldRain
                         PeeNetwork.SendPeeState(player, false);
                     }
                 }
-                else if (controller.IsPeeing && !UnityEngine.Input.GetKey(hotkey))
+                else if (controller.IsPeeing && !Input.GetKey(hotkey))
                 {
                     // Защита на случай Alt-Tab
                     controller.SetPeeing(false);

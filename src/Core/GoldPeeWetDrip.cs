@@ -84,9 +84,10 @@ namespace GoldRain.Core
                     ?? Shader.Find("Sprites/Default")
                     ?? Shader.Find("UI/Default");
 
-                Material mat = new Material(shader);
-                mat.name = "GoldRain_WetDripMat";
-                s_dripMaterial = mat;
+                s_dripMaterial = new Material(shader)
+                {
+                    name = "GoldRain_WetDripMat"
+                };
             }
 
             _dripRenderer.material = s_dripMaterial;

@@ -59,7 +59,7 @@ namespace GoldRain.Core
         /// Looked up once with both public and non-public flags. If the method is absent this is
         /// null and RestoreWeapons does nothing.
         /// </summary>
-        private static readonly System.Reflection.MethodInfo s_showHandItems = typeof(Humanoid).GetMethod("ShowHandItems", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+        private static readonly MethodInfo s_showHandItems = typeof(Humanoid).GetMethod("ShowHandItems", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 
         
         private Quaternion _fixedSpineRot;
@@ -748,7 +748,7 @@ namespace GoldRain.Core
                     var allHits = Physics.RaycastAll(currentPos, diff.normalized, dist, mask);
                     // RaycastAll returns hits unordered. Sorting lets the loop take the nearest
                     // hit that is not part of this character.
-                    System.Array.Sort(allHits, (a, b) => a.distance.CompareTo(b.distance));
+                    Array.Sort(allHits, (a, b) => a.distance.CompareTo(b.distance));
 
                     foreach (var h in allHits)
                     {
