@@ -367,7 +367,7 @@ namespace GoldRain.Core
                     _lastHealth = _player.GetHealth();
                 }
 
-                // 1. Capture baseline initial rests
+                // Capture the animated rest rotations
                 Quaternion spineRot = _spine != null ? _spine.rotation : transform.rotation;
                 // A missing bone falls back to the root rotation. That value is never applied,
                 // because ApplyProceduralPose skips null bones.
@@ -378,7 +378,7 @@ namespace GoldRain.Core
                 Quaternion lHnd = _leftHand != null ? _leftHand.rotation : transform.rotation;
                 Quaternion rHnd = _rightHand != null ? _rightHand.rotation : transform.rotation;
 
-                // 2. Natural Standing Pee
+                // Natural standing pose
                 _fixedSpineRot = Quaternion.AngleAxis(-5f, transform.right) * spineRot;
                 // The fixed pose is stored as absolute world rotations, built from this frame's
                 // animated pose. Left and right use mirrored yaw signs.
@@ -586,7 +586,7 @@ namespace GoldRain.Core
             if (!_hasFixedPose) return;
             _poseBlend = Mathf.MoveTowards(_poseBlend, 1.0f, Time.deltaTime * 10.0f);
 
-            // Continuous slow sway synchronized with aim lookerdir
+            // Continuous slow sway that follows the aim direction
             Quaternion yawSway = Quaternion.AngleAxis(_currentAimYaw * 0.35f, transform.up);
             // The torso follows 35% of aim yaw and 15% of aim pitch. An aim yaw of 55° gives
             // 19.25° of sway.
